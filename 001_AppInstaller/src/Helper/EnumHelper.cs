@@ -1,0 +1,11 @@
+using AppInstaller.Properties;
+
+namespace AppInstaller.Helper
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class EnumHelper
+    {
+    }
+}
