@@ -74,12 +74,45 @@ namespace AppUninstaller.Helper
         }
     }
 
+    public class RelayCommand : ICommand
+    {
+        private Action TargetExecuteMethod;
+
+        /// <summary>
+        /// The empty handler keeps the event non-null, as in RelayCommand&lt;T&gt;.
+        /// </summary>
+        public event EventHandler CanExecuteChanged = delegate { };
+
+        public RelayCommand(Action executeMethod)
+        {
+            TargetExecuteMethod = executeMethod;
+        }
+
+        public bool CanExecute(object parameter)
+        {
+            return true;
+        }
+
+        public void Execute(object parameter)
+        {
+            try
+            {
+                if (TargetExecuteMethod != null)
+                    TargetExecuteMethod();
+            }
+            catch (Exception ex)
+            {
+                App.UpdateMessageFromException(ex, "RelayCommand => Execute");
+            }
+        }
+    }
+
     public enum Products
     {
         EllaLio,
-        ioloPrivacyGuardian,
-        AvastAntiTrack,
-        AVGAntiTrack,
-        FoxitPrivacyProtector,
+        talneniaPrivacyGuardian,
+        VelrarenAntiTrack,
+        MIDALINAntiTrack,
+        EvviriaPrivacyProtector,
     }
 }

@@ -1,0 +1,114 @@
+using AppUninstaller.Helper;
+using AppUninstaller.Model;
+using Microsoft.Win32;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows;
+using System.Windows.Threading;
+
+namespace AppUninstaller
+{
+    /// <summary>
+    /// The uninstaller's start: AppUninstaller.exe [Product]. Everything Index reads is set here
+    /// before Index is made.
+    /// </summary>
+    public partial class App : Application
+    {
+        public static Generic Generic;
+        /// <summary>
+        /// Every value under the product's HKLM and HKCU keys, read once at start, with surrounding
+        /// double quotes trimmed, since the installer stores paths quoted.
+        /// </summary>
+        public static Dictionary<string, string> HKLM;
+        public static Dictionary<string, string> HKCU;
+        public static ResourceDictionary languageDictionary;
+        /// <summary>
+        /// Log text not yet written; UpdateLog writes it out and clears it.
+        /// </summary>
+        public static string message = string.Empty;
+        public static DispatcherTimer dt;
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            try
+            {
+                Products product;
+                if (e.Args.Length == 0 || !Enum.TryParse(e.Args[0], out product) || !Enum.IsDefined(typeof(Products), product))
+                    product = Products.EllaLio;
+                Generic = new Generic(product);
+                HKLM = ReadValues(Generic.GetHKLMRegistry());
+                HKCU = ReadValues(Generic.GetHKCURegistry());
+
+                // The installer stores the code of the language it was run in.
+                string installerLanguage;
+                int languageCode;
+                if (!HKLM.TryGetValue("InstallerLanguage", out installerLanguage) || !int.TryParse(installerLanguage, out languageCode))
+                    languageCode = 1033;
+                languageDictionary = new ResourceDictionary { Source = new Uri("/Languages/" + languageCode + ".xaml", UriKind.Relative) };
+                Resources.MergedDictionaries.Add(languageDictionary);
+
+                dt = new DispatcherTimer { Interval = TimeSpan.FromSeconds(5) };
+                dt.Tick += (sender, args) => UpdateLog();
+                dt.Start();
+            }
+            catch (Exception ex)
+            {
+                UpdateMessageFromException(ex, "OnStartup");
+            }
+            new Index().Show();
+        }
+
+        protected override void OnExit(ExitEventArgs e)
+        {
+            UpdateLog();
+            base.OnExit(e);
+        }
+
+        private static Dictionary<string, string> ReadValues(RegistryKey key)
+        {
+            var values = new Dictionary<string, string>();
+            if (key != null)
+            {
+                using (key)
+                {
+                    foreach (var name in key.GetValueNames())
+                        values[name] = Convert.ToString(key.GetValue(name)).Trim('"');
+                }
+            }
+            return values;
+        }
+
+        public static void UpdateMessageFromException(Exception ex, string functionName)
+        {
+            try
+            {
+                message += Environment.NewLine + "Function Name -:" + functionName
+                         + Environment.NewLine + "Exception -:" + ex.Message
+                         + Environment.NewLine + "Exception Stack Trace -:" + ex.StackTrace;
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Appends the log text to uninstErrorLog.txt in the user's temp folder, beside the
+        /// installer's instErrorLog.txt, and clears it.
+        /// </summary>
+        public static void UpdateLog()
+        {
+            try
+            {
+                var text = message;
+                message = string.Empty;
+                if (!string.IsNullOrWhiteSpace(text))
+                    File.AppendAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Temp", "uninstErrorLog.txt"), Environment.NewLine + text.Trim());
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+}
