@@ -1,6 +1,5 @@
 using AppUninstaller.Helper;
 using AppUninstaller.Model;
-using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,8 +16,7 @@ namespace AppUninstaller
     {
         public static Generic Generic;
         /// <summary>
-        /// Every value under the product's HKLM and HKCU keys, read once at start, with surrounding
-        /// double quotes trimmed, since the installer stores paths quoted.
+        /// Every value under the product's HKLM and HKCU keys, read once at start.
         /// </summary>
         public static Dictionary<string, string> HKLM;
         public static Dictionary<string, string> HKCU;
@@ -38,8 +36,8 @@ namespace AppUninstaller
                 if (e.Args.Length == 0 || !Enum.TryParse(e.Args[0], out product) || !Enum.IsDefined(typeof(Products), product))
                     product = Products.EllaLio;
                 Generic = new Generic(product);
-                HKLM = ReadValues(Generic.GetHKLMRegistry());
-                HKCU = ReadValues(Generic.GetHKCURegistry());
+                HKLM = Helper.Helper.GetRegistryValues(Generic.GetHKLMRegistry());
+                HKCU = Helper.Helper.GetRegistryValues(Generic.GetHKCURegistry());
 
                 // The installer stores the code of the language it was run in.
                 string installerLanguage;
@@ -64,20 +62,6 @@ namespace AppUninstaller
         {
             UpdateLog();
             base.OnExit(e);
-        }
-
-        private static Dictionary<string, string> ReadValues(RegistryKey key)
-        {
-            var values = new Dictionary<string, string>();
-            if (key != null)
-            {
-                using (key)
-                {
-                    foreach (var name in key.GetValueNames())
-                        values[name] = Convert.ToString(key.GetValue(name)).Trim('"');
-                }
-            }
-            return values;
         }
 
         public static void UpdateMessageFromException(Exception ex, string functionName)

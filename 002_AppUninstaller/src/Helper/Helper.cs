@@ -907,6 +907,24 @@ namespace AppUninstaller.Helper
             }
         }
         /// <summary>
+        /// Every value under a key, for the App.HKLM and App.HKCU caches; empty when the key is
+        /// missing. Surrounding double quotes are trimmed, since the installer stores paths quoted.
+        /// The key is closed.
+        /// </summary>
+        public static Dictionary<string, string> GetRegistryValues(RegistryKey key)
+        {
+            var values = new Dictionary<string, string>();
+            if (key != null)
+            {
+                using (key)
+                {
+                    foreach (var name in key.GetValueNames())
+                        values[name] = Convert.ToString(key.GetValue(name)).Trim('"');
+                }
+            }
+            return values;
+        }
+        /// <summary>
         /// Posts free-text uninstall feedback in the background. Blank feedback or no connection
         /// sends nothing, and failures are not queued.
         /// </summary>
