@@ -15,6 +15,7 @@ using System.Threading;
 using System.Management;
 using System.Runtime.InteropServices;
 using AppInstaller.Helper;
+using AppUninstaller.Helper;
 using System.Windows.Threading;
 using System.Threading.Tasks;
 using System.Security.Policy;
@@ -1576,6 +1577,7 @@ namespace AppInstaller
 
         Thread.Sleep(500);
         AddShortcut();
+        AddShortcutForStart();
 
         Thread.Sleep(500);
         AddStartEllaLioSystemStartScheduler();

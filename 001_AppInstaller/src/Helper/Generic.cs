@@ -1,3 +1,4 @@
+using AppUninstaller.Helper;
 using Microsoft.Win32;
 using System;
 
