@@ -422,14 +422,13 @@ namespace AppInstaller.Helper
                                     email = email.ToEscapeDataString();
                                 }
                                 var GUID = GetRegistryValue("GUID", ishklm: false).ToEscapeDataString();
-                                // A "disabled" state is reported as FreeLimited.
-                                if (!string.IsNullOrWhiteSpace(licenseState) && licenseState.ToLower() == "disabled")
-                                    licenseState = "FreeLimited";
-                                // The state is escaped after being used in the queue entries
-                                // above. The removal string below is built from the escaped form,
-                                // so a state with special characters will not match its queued
-                                // entry.
-                                licenseState = licenseState.ToEscapeDataString();
+                                // A "disabled" state is reported as FreeLimited. The mapped and
+                                // escaped form is only posted; the queue entries keep licenseState
+                                // as it was queued, so the removal below matches its entry.
+                                var postedLicenseState = licenseState;
+                                if (!string.IsNullOrWhiteSpace(postedLicenseState) && postedLicenseState.ToLower() == "disabled")
+                                    postedLicenseState = "FreeLimited";
+                                postedLicenseState = postedLicenseState.ToEscapeDataString();
 
                                 string appVersion = GetRegistryValue("app_version", ishklm: false).ToEscapeDataString();
                                 appVersion = string.IsNullOrWhiteSpace(appVersion) ? App.appVersion : appVersion;
@@ -468,14 +467,14 @@ namespace AppInstaller.Helper
                                 // the literal "null" counts as no key.
                                 if (string.IsNullOrWhiteSpace(licenseKey) || string.IsNullOrEmpty(licenseKey) || licenseKey == "null")
                                 {
-                                    postparam = "GUID=" + GUID + "&LicenseState=" + licenseState + "&app_version=" + appVersion + "&email=" + email + "&toast=-1&privacyScore=" + privacyScore +
+                                    postparam = "GUID=" + GUID + "&LicenseState=" + postedLicenseState + "&app_version=" + appVersion + "&email=" + email + "&toast=-1&privacyScore=" + privacyScore +
                                                     "&fpChangesLeft=" + fpChangesLeft + "&cookiesLeftToClear=" + cookiesLeftToClear + "&trackingAttemptsBlocked=" + trackingAttemptsBlocked +
                                                     "&totalCookies=" + totalCookies + "&build_version=" + latestAppVersion + "&is_freemium=" + IsFreemium + "&is_elite=" + IsElite +
                                                     "&installed_language=" + installedLanguage + "&operating_system=" + OSInfo + "&EventType=" + eventType;
                                 }
                                 else
                                 {
-                                    postparam = "GUID=" + GUID + "&LicenseState=" + licenseState + "&app_version=" + appVersion + "&email=" + email + "&toast=-1&privacyScore=" + privacyScore +
+                                    postparam = "GUID=" + GUID + "&LicenseState=" + postedLicenseState + "&app_version=" + appVersion + "&email=" + email + "&toast=-1&privacyScore=" + privacyScore +
                                                             "&fpChangesLeft=" + fpChangesLeft + "&cookiesLeftToClear=" + cookiesLeftToClear + "&trackingAttemptsBlocked=" + trackingAttemptsBlocked +
                                                             "&totalCookies=" + totalCookies + "&build_version=" + latestAppVersion + "&is_freemium=" + IsFreemium + "&is_elite=" + IsElite +
                                                             "&installed_language=" + installedLanguage + "&operating_system=" + OSInfo + "&EventType=" + eventType + "&ActivationKey=" + licenseKey;
