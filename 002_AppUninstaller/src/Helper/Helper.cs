@@ -549,13 +549,15 @@ namespace AppUninstaller.Helper
                             var guid = ToEscapeDataString(Convert.ToString(hkcu.GetValue("GUID")));
 
                             // "disabled" is reported as "FreeLimited", and the comparison ignores
-                            // case.
-                            if (!string.IsNullOrWhiteSpace(licenseState) && licenseState.ToLower() == "disabled")
-                                licenseState = "FreeLimited";
+                            // case. The mapped and escaped form is only posted; the queue entries
+                            // keep licenseState as it was queued.
+                            var postedLicenseState = licenseState;
+                            if (!string.IsNullOrWhiteSpace(postedLicenseState) && postedLicenseState.ToLower() == "disabled")
+                                postedLicenseState = "FreeLimited";
 
-                            licenseState = ToEscapeDataString(licenseState);
+                            postedLicenseState = ToEscapeDataString(postedLicenseState);
 
-                            classificationPeriod = licenseState;
+                            classificationPeriod = postedLicenseState;
 
                             var _app_version = ToEscapeDataString(Convert.ToString(hkcu.GetValue("app_version")));
 
@@ -598,9 +600,9 @@ namespace AppUninstaller.Helper
                             // ActivationKey is appended only when a key is present and is not the
                             // literal text "null". The two bodies are otherwise the same.
                             if (!string.IsNullOrWhiteSpace(_activationkey) && !string.IsNullOrEmpty(_activationkey) && _activationkey != "null")
-                                dataToPost = "GUID=" + guid + "&LicenseState=" + licenseState + "&app_version=" + _app_version + "&email=" + email + "&toast=-1" + "&privacyScore=" + _privacyScore + "&fpChangesLeft=" + _fpChangesLeft + "&cookiesLeftToClear=" + _cookiesLeftToClear + "&trackingAttemptsBlocked=" + _trackingAttempts + "&totalCookies=" + _totalCookiesScan + "&build_version=" + _build_version + "&is_freemium=" + _is_freemium + "&is_elite=" + _is_elite + "&installed_language=" + installed_language + "&operating_system=" + operating_system + "&EventType=" + eventType + "&ActivationKey=" + _activationkey;
+                                dataToPost = "GUID=" + guid + "&LicenseState=" + postedLicenseState + "&app_version=" + _app_version + "&email=" + email + "&toast=-1" + "&privacyScore=" + _privacyScore + "&fpChangesLeft=" + _fpChangesLeft + "&cookiesLeftToClear=" + _cookiesLeftToClear + "&trackingAttemptsBlocked=" + _trackingAttempts + "&totalCookies=" + _totalCookiesScan + "&build_version=" + _build_version + "&is_freemium=" + _is_freemium + "&is_elite=" + _is_elite + "&installed_language=" + installed_language + "&operating_system=" + operating_system + "&EventType=" + eventType + "&ActivationKey=" + _activationkey;
                             else
-                                dataToPost = "GUID=" + guid + "&LicenseState=" + licenseState + "&app_version=" + _app_version + "&email=" + email + "&toast=-1" + "&privacyScore=" + _privacyScore + "&fpChangesLeft=" + _fpChangesLeft + "&cookiesLeftToClear=" + _cookiesLeftToClear + "&trackingAttemptsBlocked=" + _trackingAttempts + "&totalCookies=" + _totalCookiesScan + "&build_version=" + _build_version + "&is_freemium=" + _is_freemium + "&is_elite=" + _is_elite + "&installed_language=" + installed_language + "&operating_system=" + operating_system + "&EventType=" + eventType;
+                                dataToPost = "GUID=" + guid + "&LicenseState=" + postedLicenseState + "&app_version=" + _app_version + "&email=" + email + "&toast=-1" + "&privacyScore=" + _privacyScore + "&fpChangesLeft=" + _fpChangesLeft + "&cookiesLeftToClear=" + _cookiesLeftToClear + "&trackingAttemptsBlocked=" + _trackingAttempts + "&totalCookies=" + _totalCookiesScan + "&build_version=" + _build_version + "&is_freemium=" + _is_freemium + "&is_elite=" + _is_elite + "&installed_language=" + installed_language + "&operating_system=" + operating_system + "&EventType=" + eventType;
 
                             // epochTime is passed only when a queued event is replayed. It keeps
                             // the original event time, and it is what makes success remove the
@@ -625,8 +627,7 @@ namespace AppUninstaller.Helper
                                     {
                                         // The entry is rebuilt from the same event, license and
                                         // time so that the matching queued text can be removed
-                                        // exactly. licenseState is escaped here, so it must match
-                                        // the escaping used when the entry was queued.
+                                        // exactly.
                                         string _epochTime = String.Format("{0}-{1}-{2}~", eventType, licenseState, epochTime);
                                         _pending = _pending.Replace(_epochTime, "");
                                         _pending = string.IsNullOrWhiteSpace(_pending) ? string.Empty : _pending.Trim();
