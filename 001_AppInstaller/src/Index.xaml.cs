@@ -1812,7 +1812,10 @@ namespace AppInstaller
           if (!File.Exists(installerLogFilePath))
             File.Create(installerLogFilePath).Dispose();
 
-          File.AppendAllText(installerLogFilePath, Environment.NewLine + message.Trim());
+          // Only the text added since the last write is appended, then cleared.
+          if (!string.IsNullOrWhiteSpace(message))
+            File.AppendAllText(installerLogFilePath, Environment.NewLine + message.Trim());
+          message = string.Empty;
         }
       }
       catch (Exception ex)
