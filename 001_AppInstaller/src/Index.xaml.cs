@@ -97,6 +97,9 @@ namespace AppInstaller
 
     private string message { get; set; }
 
+    // Guards message, which the install thread and the UI thread both add to.
+    private readonly object messageLock = new object();
+
     private int TotalFileSize { get; set; }
 
     /// <summary>
@@ -326,7 +329,7 @@ namespace AppInstaller
       set
       {
         // Every status line shown to the user is also added to the log text.
-        message += Environment.NewLine + value;
+        lock (messageLock) message += Environment.NewLine + value;
         fileInstalling = value;
         OnPropertyChanged(nameof(FileInstalling));
       }
@@ -536,7 +539,7 @@ namespace AppInstaller
             // Page texts are rebuilt after the dictionary is swapped.
             SetPageLocalization();
             GAOnLanguageChanged(languageCode);
-            message += Environment.NewLine + "Language Selected: " + selectedLanguage;
+            lock (messageLock) message += Environment.NewLine + "Language Selected: " + selectedLanguage;
           }
         }
       }
@@ -681,7 +684,7 @@ namespace AppInstaller
       {
         // Stopped first so no tick writes after the closing entry.
         dt?.Stop();
-        message += Environment.NewLine + "Application closing";
+        lock (messageLock) message += Environment.NewLine + "Application closing";
         UpdateInstallerProcessLog();
       }
       catch (Exception ex)
@@ -775,7 +778,7 @@ namespace AppInstaller
     {
       try
       {
-        message += Environment.NewLine + $"On Tab - {SelectedTabIndex} " + param + " button clicked";
+        lock (messageLock) message += Environment.NewLine + $"On Tab - {SelectedTabIndex} " + param + " button clicked";
         GAOnHeaderButtonEvent(param);
         switch (param)
         {
@@ -870,7 +873,7 @@ namespace AppInstaller
     {
       try
       {
-        message += Environment.NewLine + param + " button clicked.";
+        lock (messageLock) message += Environment.NewLine + param + " button clicked.";
         GAOnNavigateToNextPage(param);
 
         // Only the folder page is validated; the other pages advance unconditionally.
@@ -937,7 +940,7 @@ namespace AppInstaller
             var objReader = new StreamReader(eulaPath, Encoding.UTF7);
             RichTextBox.AppendText(objReader.ReadToEnd());
           }
-          message += Environment.NewLine + "Loaded Eula file";
+          lock (messageLock) message += Environment.NewLine + "Loaded Eula file";
         }
       }
       catch (Exception ex)
@@ -965,7 +968,7 @@ namespace AppInstaller
     {
       try
       {
-        message += Environment.NewLine + "Browse button clicked";
+        lock (messageLock) message += Environment.NewLine + "Browse button clicked";
         FolderBrowserDialog folderBrowserDialog = new FolderBrowserDialog();
 
         folderBrowserDialog.RootFolder = Environment.SpecialFolder.MyComputer;
@@ -979,7 +982,7 @@ namespace AppInstaller
           txtFilePath.Text = folderBrowserDialog.SelectedPath.ToString();
           selectedPathToInstallApp = txtFilePath.Text.ToString();
           ErrorText = string.Empty;
-          message += Environment.NewLine + "Install location path selected";
+          lock (messageLock) message += Environment.NewLine + "Install location path selected";
         }
         Helper.Helper.EventActionCallout("installer004", "Screen", "General Click", "installer004__browse", string.Empty, new Dictionary<string, string>() { });
       }
@@ -993,7 +996,7 @@ namespace AppInstaller
     {
       try
       {
-        message += Environment.NewLine + "Browse Back button clicked";
+        lock (messageLock) message += Environment.NewLine + "Browse Back button clicked";
         Helper.Helper.EventActionCallout("installer004", "Screen", "General Click", "installer004__back", string.Empty, new Dictionary<string, string>() { });
 
         // This mirrors NavigateToNextPage: without the version page, License (2) goes back to
@@ -1239,7 +1242,7 @@ namespace AppInstaller
                 CurrentProgressCount = GetProgressPercentage(count);
                 FileInstalling = Convert.ToString(Dictionary.LanguageDictionary["Adding"])?.Replace("#path", destinationPath);
 
-                message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
+                lock (messageLock) message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
               }
             }
             catch (Exception ex)
@@ -1298,7 +1301,7 @@ namespace AppInstaller
         if (isAppExists)
         {
           FileInstalling = Convert.ToString(Dictionary.LanguageDictionary["CheckingAppIsAlreadyRunning"])?.Replace("#product", App.ProductName);
-          message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
+          lock (messageLock) message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
 
           Process[] processList = Process.GetProcesses();
           if (processList != null && processList.Any(f => f.ProcessName?.Contains(App.Generic.GetMainExecutableName()) ?? false))
@@ -1328,7 +1331,7 @@ namespace AppInstaller
             }
           }
 
-          message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
+          lock (messageLock) message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
 
           try
           {
@@ -1416,7 +1419,7 @@ namespace AppInstaller
           Thread.Sleep(100);
         }
 
-        message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
+        lock (messageLock) message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
         try
         {
           Thread.Sleep(100);
@@ -1440,7 +1443,7 @@ namespace AppInstaller
           CurrentProgressCount = GetProgressPercentage(count);
         }
 
-        message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
+        lock (messageLock) message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
 
         // LAPD is copied to local app data first, because the browser host scripts run later from
         // there.
@@ -1485,7 +1488,7 @@ namespace AppInstaller
           count += 3;
           CurrentProgressCount = GetProgressPercentage(count);
         }
-        message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
+        lock (messageLock) message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
         // Compared as the string "true", case-sensitive.
         if (App.isVPN == "true")
         {
@@ -1503,7 +1506,7 @@ namespace AppInstaller
 
           count += 2;
           CurrentProgressCount = GetProgressPercentage(count);
-          message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
+          lock (messageLock) message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
         }
         try
         {
@@ -1519,7 +1522,7 @@ namespace AppInstaller
 
         count += 2;
         CurrentProgressCount = GetProgressPercentage(count);
-        message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
+        lock (messageLock) message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
 
         try
         {
@@ -1535,7 +1538,7 @@ namespace AppInstaller
 
         count += 2;
         CurrentProgressCount = GetProgressPercentage(count);
-        message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
+        lock (messageLock) message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
 
         try
         {
@@ -1551,7 +1554,7 @@ namespace AppInstaller
 
         count += 2;
         CurrentProgressCount = GetProgressPercentage(count);
-        message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
+        lock (messageLock) message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
 
         #endregion
 
@@ -1571,7 +1574,7 @@ namespace AppInstaller
         count += 1;
 
         CurrentProgressCount = GetProgressPercentage(count);
-        message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
+        lock (messageLock) message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
 
         #endregion
 
@@ -1604,7 +1607,7 @@ namespace AppInstaller
 
             count += 2;
             CurrentProgressCount = GetProgressPercentage(count);
-            message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
+            lock (messageLock) message += Environment.NewLine + "SCORE CHECK - " + $@"Count - {count} & Progress - {CurrentProgressCount}";
           }
         }
 
@@ -1642,7 +1645,7 @@ namespace AppInstaller
         {
           // Angle brackets are removed before sending.
           feedback = feedback.Replace("<", "").Replace(">", "");
-          message += Environment.NewLine + "Send feedback click";
+          lock (messageLock) message += Environment.NewLine + "Send feedback click";
           // Invoke from the UI thread runs synchronously, so the page advances only after
           // SendFeedback returns.
           Dispatcher.Invoke(new Action(() =>
@@ -1813,9 +1816,12 @@ namespace AppInstaller
             File.Create(installerLogFilePath).Dispose();
 
           // Only the text added since the last write is appended, then cleared.
-          if (!string.IsNullOrWhiteSpace(message))
-            File.AppendAllText(installerLogFilePath, Environment.NewLine + message.Trim());
-          message = string.Empty;
+          lock (messageLock)
+          {
+            if (!string.IsNullOrWhiteSpace(message))
+              File.AppendAllText(installerLogFilePath, Environment.NewLine + message.Trim());
+            message = string.Empty;
+          }
         }
       }
       catch (Exception ex)
