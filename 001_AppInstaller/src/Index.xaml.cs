@@ -1140,6 +1140,9 @@ namespace AppInstaller
         startInfo.RedirectStandardError = startInfo.RedirectStandardOutput = true;
         using (Process process = Process.Start(startInfo))
         {
+          // The redirected output is drained, so a full pipe cannot block the child.
+          process.BeginOutputReadLine();
+          process.BeginErrorReadLine();
           if (!process.HasExited)
           {
             process.CloseMainWindow();
@@ -1170,6 +1173,9 @@ namespace AppInstaller
         info.RedirectStandardError = info.RedirectStandardOutput = true;
         using (process = Process.Start(info))
         {
+          // The redirected output is drained, so a full pipe cannot block the script.
+          process.BeginOutputReadLine();
+          process.BeginErrorReadLine();
           process.WaitForExit();
         }
       }
