@@ -275,9 +275,9 @@ namespace AppUninstaller
                         // Angle brackets are stripped before the text is sent.
                         text = text.Trim().Replace("<", "").Replace(">", "");
 
+                        IsSkipped = false;
                         SelectedTabIndex = 1;
                         FeedbackTabEnabled = true;
-                        IsSkipped = false;
                         // Disabling the button keeps a second click from sending the feedback
                         // again.
                         btnSendFeedback.IsEnabled = false;
@@ -291,18 +291,18 @@ namespace AppUninstaller
                 {
                     Helper.Helper.EventActionCallout(Helper.Helper.uninstaller_006, Helper.Helper.Screen, Helper.Helper.GeneralClick, Helper.Helper.uninstaller_006 + "__uninstaller-skip to uninstall", string.Empty, new Dictionary<string, string>());
 
+                    IsSkipped = true;
                     SelectedTabIndex = 1;
                     FeedbackTabEnabled = true;
-                    IsSkipped = true;
                 }
             }
             catch (Exception ex)
             {
                 // On any failure the flow moves on as if skipped, so the uninstall tab is still
                 // reachable.
+                IsSkipped = true;
                 SelectedTabIndex = 1;
                 FeedbackTabEnabled = true;
-                IsSkipped = true;
                 App.UpdateMessageFromException(ex, "OnSubmit");
             }
         }
