@@ -391,11 +391,11 @@ namespace AppInstaller.Helper
                     try
                     {
                         RegistryKey key = App.Generic.GetHKCURegistry();
-                        // Dereferences key before its null check further down; a null key throws
-                        // here and is only logged by the outer catch.
-                        var licenseState = string.IsNullOrWhiteSpace(_licenseState) ? Convert.ToString(key.GetValue("LicenseType")) : _licenseState.Trim();
+                        // A missing HKCU key (null) is passed over until its null check further
+                        // down.
+                        var licenseState = string.IsNullOrWhiteSpace(_licenseState) ? Convert.ToString(key?.GetValue("LicenseType")) : _licenseState.Trim();
                         licenseState = string.IsNullOrEmpty(licenseState) ? "Unlicensed" : licenseState;
-                        string updatedPending = Convert.ToString(key.GetValue(Pending));
+                        string updatedPending = Convert.ToString(key?.GetValue(Pending));
                         // Offline: queue the event unless it is already a replay, then stop
                         // without calling the server.
                         if (!CheckForInternetConnection())
@@ -404,7 +404,7 @@ namespace AppInstaller.Helper
                             {
                                 //Update Pending                            
                                 updatedPending += string.Format("{0}-{1}-{2}~", eventType, licenseState, GetCurrentEpochTime());
-                                key.SetValue(Pending, updatedPending);
+                                key?.SetValue(Pending, updatedPending);
                             }
                             return;
                         }

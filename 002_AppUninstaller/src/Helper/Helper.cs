@@ -514,8 +514,8 @@ namespace AppUninstaller.Helper
                     {
                         // An explicit license state wins. Otherwise it is read from the HKCU
                         // LicenseType value.
-                        licenseState = string.IsNullOrWhiteSpace(_licenseState) ? Convert.ToString(hkcu.GetValue("LicenseType")) : _licenseState.Trim();
-                        _pending = Convert.ToString(hkcu.GetValue(Pending));
+                        licenseState = string.IsNullOrWhiteSpace(_licenseState) ? Convert.ToString(hkcu?.GetValue("LicenseType")) : _licenseState.Trim();
+                        _pending = Convert.ToString(hkcu?.GetValue(Pending));
 
                         // When offline, a new report is queued for a later retry. Replays of
                         // queued items (isPending) are not queued again, which avoids duplicates.
@@ -526,7 +526,7 @@ namespace AppUninstaller.Helper
                                 // A queued entry looks like "install-Premium-1700000000~", and the
                                 // "~" separates entries.
                                 _pending += String.Format("{0}-{1}-{2}~", eventType, licenseState, GetCurrentEpochTime());
-                                hkcu.SetValue(Pending, _pending);
+                                hkcu?.SetValue(Pending, _pending);
                             }
                             return;
                         }
