@@ -555,12 +555,13 @@ namespace AppInstaller.Helper
                     OSName = Convert.ToString(rk.GetValue("ProductName"));
                 if (string.IsNullOrWhiteSpace(OSName))
                 {
+                    rk?.Close();
                     rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
                     OSName = Convert.ToString(rk?.GetValue("ProductName"));
                 }
+                rk?.Close();
                 if (!string.IsNullOrWhiteSpace(OSName))
                 {
-                    rk?.Close();
                     return OSName;
                 }
 
