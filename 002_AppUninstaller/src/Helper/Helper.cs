@@ -726,13 +726,14 @@ namespace AppUninstaller.Helper
 
                 if (string.IsNullOrWhiteSpace(_OSInfo))
                 {
+                    key?.Close();
                     key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
                     _OSInfo = Convert.ToString(key?.GetValue("ProductName"));
                 }
 
+                key?.Close();
                 if (!string.IsNullOrWhiteSpace(_OSInfo))
                 {
-                    key?.Close();
                     return _OSInfo;
                 }
                 else
