@@ -418,6 +418,7 @@ namespace AppUninstaller.Helper
                                             // so it is left out.
                                             if (commandKey == null) continue;
                                             var keyValue = commandKey.GetValue(null);
+                                            commandKey.Close();
                                             if (keyValue == null) continue;
                                             //Store the values both keyed on the name and the path for use later on
                                             nameToKey[name] = StripQuotes(keyValue.ToString());
@@ -447,8 +448,9 @@ namespace AppUninstaller.Helper
                         // Edge has no StartMenuInternet command here, so its presence is taken
                         // from its per-user app container storage key. It is stored with the
                         // protocol prefix as its "command".
-                        if (Registry.CurrentUser.OpenSubKey(@"Software\Classes\Local Settings\Software\Microsoft\Windows\CurrentVersion\AppContainer\Storage\microsoft.microsoftedge_8wekyb3d8bbwe") != null)
-                            nameToKey["Microsoft Edge"] = "microsoft-edge:";
+                        using (var edgeKey = Registry.CurrentUser.OpenSubKey(@"Software\Classes\Local Settings\Software\Microsoft\Windows\CurrentVersion\AppContainer\Storage\microsoft.microsoftedge_8wekyb3d8bbwe"))
+                            if (edgeKey != null)
+                                nameToKey["Microsoft Edge"] = "microsoft-edge:";
                     }
                 }
                 catch
