@@ -937,8 +937,8 @@ namespace AppInstaller
             TextRange txtRange = new TextRange(RichTextBox.Document.ContentStart, RichTextBox.Document.ContentEnd);
             // Cleared first so repeated visits do not append the text twice.
             txtRange.Text = string.Empty;
-            var objReader = new StreamReader(eulaPath, Encoding.UTF7);
-            RichTextBox.AppendText(objReader.ReadToEnd());
+            using (var objReader = new StreamReader(eulaPath, Encoding.UTF7))
+              RichTextBox.AppendText(objReader.ReadToEnd());
           }
           lock (messageLock) message += Environment.NewLine + "Loaded Eula file";
         }
