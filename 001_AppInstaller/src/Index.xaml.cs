@@ -88,6 +88,9 @@ namespace AppInstaller
 
     private Process process;
 
+    // Opened by the first ShowWindowToForegroundEventWait and kept for the window's life.
+    private EventWaitHandle setForegroundInstanceEvent;
+
     public event PropertyChangedEventHandler PropertyChanged;
 
     protected void OnPropertyChanged(string name)
@@ -712,9 +715,9 @@ namespace AppInstaller
     {
       try
       {
-        // Auto-reset: each Set releases one wait, and the method then starts a fresh wait, so the
-        // window can be brought forward any number of times.
-        EventWaitHandle setForegroundInstanceEvent = new EventWaitHandle(
+        // Auto-reset: each Set releases one wait, and the method then starts a fresh wait on the
+        // same handle, so the window can be brought forward any number of times.
+        setForegroundInstanceEvent = setForegroundInstanceEvent ?? new EventWaitHandle(
           false,
           EventResetMode.AutoReset, "TO-GLOBAL_SetForegroundInstaller"
         );
