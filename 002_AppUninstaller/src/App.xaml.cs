@@ -25,6 +25,10 @@ namespace AppUninstaller
         /// Log text not yet written; UpdateLog writes it out and clears it.
         /// </summary>
         public static string message = string.Empty;
+        /// <summary>
+        /// Guards message, which the uninstall worker and the UI thread both add to.
+        /// </summary>
+        public static readonly object messageLock = new object();
         public static DispatcherTimer dt;
 
         protected override void OnStartup(StartupEventArgs e)
@@ -68,7 +72,7 @@ namespace AppUninstaller
         {
             try
             {
-                message += Environment.NewLine + "Function Name -:" + functionName
+                lock (messageLock) message += Environment.NewLine + "Function Name -:" + functionName
                          + Environment.NewLine + "Exception -:" + ex.Message
                          + Environment.NewLine + "Exception Stack Trace -:" + ex.StackTrace;
             }
@@ -85,8 +89,12 @@ namespace AppUninstaller
         {
             try
             {
-                var text = message;
-                message = string.Empty;
+                var text = string.Empty;
+                lock (messageLock)
+                {
+                    text = message;
+                    message = string.Empty;
+                }
                 if (!string.IsNullOrWhiteSpace(text))
                     File.AppendAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Temp", "uninstErrorLog.txt"), Environment.NewLine + text.Trim());
             }

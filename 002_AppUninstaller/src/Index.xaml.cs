@@ -79,7 +79,7 @@ namespace AppUninstaller
             {
                 // Every status text is also appended to the App.message log, so each step the
                 // worker reports is recorded there as well.
-                App.message = App.message + System.Environment.NewLine + value;
+                lock (App.messageLock) App.message = App.message + System.Environment.NewLine + value;
                 fileDeleting = value;
                 OnPropertyChanged(nameof(FileDeleting));
             }
@@ -233,10 +233,10 @@ namespace AppUninstaller
                 // TotalFileSize of 420, so after the five units of closing the product the bar
                 // shows 5 * 100 / 420, about 1.2%.
                 InstallFolderSize = Helper.Helper.GetSizeOfFileDeleting(InstallDir);
-                App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("InstallFolderSize - {0}", InstallFolderSize);
+                lock (App.messageLock) App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("InstallFolderSize - {0}", InstallFolderSize);
 
                 TempFolderSize += Helper.Helper.GetSizeOfFileDeleting(LocalAppDir);
-                App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("TempFolderSize - {0}", TempFolderSize);
+                lock (App.messageLock) App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("TempFolderSize - {0}", TempFolderSize);
 
                 //We have added 20 in order to handle other related process
                 TotalFileSize = InstallFolderSize + TempFolderSize + 20;
@@ -519,7 +519,7 @@ namespace AppUninstaller
                     CurrentProgressCount = getProgressPercentage(count);
                     System.Threading.Thread.Sleep(2000);
                 }
-                App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("Count - {0} & Progress - {1}", count, CurrentProgressCount);
+                lock (App.messageLock) App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("Count - {0} & Progress - {1}", count, CurrentProgressCount);
 
                 #endregion
 
@@ -558,7 +558,7 @@ namespace AppUninstaller
                     CurrentProgressCount = getProgressPercentage(count);
                 }
 
-                App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("Count - {0} & Progress - {1}", count, CurrentProgressCount);
+                lock (App.messageLock) App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("Count - {0} & Progress - {1}", count, CurrentProgressCount);
 
                 #region Un-Installing and removing Legacy Drivers and Files
 
@@ -619,7 +619,7 @@ namespace AppUninstaller
                 count++;
 
                 CurrentProgressCount = getProgressPercentage(count);
-                App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("Count - {0} & Progress - {1}", count, CurrentProgressCount);
+                lock (App.messageLock) App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("Count - {0} & Progress - {1}", count, CurrentProgressCount);
 
                 #endregion
 
@@ -672,7 +672,7 @@ namespace AppUninstaller
                     CurrentProgressCount = getProgressPercentage(count);
                 }
 
-                App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("Count - {0} & Progress - {1}", count, CurrentProgressCount);
+                lock (App.messageLock) App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("Count - {0} & Progress - {1}", count, CurrentProgressCount);
 
                 deleted = 0;
                 if (Directory.Exists(LocalAppDir))
@@ -722,7 +722,7 @@ namespace AppUninstaller
                     count += TempFolderSize - deleted;
                     CurrentProgressCount = getProgressPercentage(count);
                 }
-                App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("Count - {0} & Progress - {1}", count, CurrentProgressCount);
+                lock (App.messageLock) App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("Count - {0} & Progress - {1}", count, CurrentProgressCount);
 
                 #endregion
 
@@ -740,7 +740,7 @@ namespace AppUninstaller
                 }
                 count++;
                 CurrentProgressCount = getProgressPercentage(count);
-                App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("Count - {0} & Progress - {1}", count, CurrentProgressCount);
+                lock (App.messageLock) App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("Count - {0} & Progress - {1}", count, CurrentProgressCount);
 
                 #endregion
 
@@ -750,7 +750,7 @@ namespace AppUninstaller
 
                 count++;
                 CurrentProgressCount = getProgressPercentage(count);
-                App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("Count - {0} & Progress - {1}", count, CurrentProgressCount);
+                lock (App.messageLock) App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("Count - {0} & Progress - {1}", count, CurrentProgressCount);
 
                 #endregion 
 
@@ -779,7 +779,7 @@ namespace AppUninstaller
                     }
                     else
                     {
-                        App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("Count - {0} & Progress - {1}", count, CurrentProgressCount); ;
+                        lock (App.messageLock) App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("Count - {0} & Progress - {1}", count, CurrentProgressCount); ;
                     }
                 }));
 
