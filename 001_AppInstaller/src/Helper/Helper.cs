@@ -57,8 +57,7 @@ namespace AppInstaller.Helper
             bool isPresent = false;
             try
             {
-                // The ternary is redundant; ContainsKey already returns bool.
-                isPresent = App.HKLM.ContainsKey(key) ? true : false;
+                isPresent = App.HKLM.ContainsKey(key);
             }
             catch (Exception ex)
             {
@@ -92,33 +91,33 @@ namespace AppInstaller.Helper
                 // The checks use Contains, so order matters. A code is matched by the first
                 // substring it contains, and anything unmatched falls back to 1033.
                 if (lang.Contains("en"))
-                    return 1033;
+                    return (int)AppLanguages.English;
                 else if (lang.Contains("de"))
-                    return 1031;
+                    return (int)AppLanguages.German;
                 else if (lang.Contains("es"))
-                    return 1034;
+                    return (int)AppLanguages.Spanish;
                 else if (lang.Contains("fr"))
-                    return 1036;
+                    return (int)AppLanguages.French;
                 else if (lang.Contains("it"))
-                    return 1040;
+                    return (int)AppLanguages.Italian;
                 else if (lang.Contains("ja"))
-                    return 1041;
+                    return (int)AppLanguages.Japanese;
                 else if (lang.Contains("nl"))
-                    return 1043;
+                    return (int)AppLanguages.Dutch;
                 else if (lang.Contains("pl"))
-                    return 1045;
+                    return (int)AppLanguages.Polish;
                 else if (lang.Contains("ru"))
-                    return 1049;
+                    return (int)AppLanguages.Russian;
                 else if (lang.Contains("zh"))
-                    return 2052;
+                    return (int)AppLanguages.Chinese;
                 else
-                    return 1033;
+                    return (int)AppLanguages.English;
             }
             catch (Exception ex)
             {
                 WriteException(ex, "CheckMachineLanguage", App.TempPath);
 
-                return 1033;
+                return (int)AppLanguages.English;
             }
         }
         /// <summary>
@@ -127,19 +126,18 @@ namespace AppInstaller.Helper
         /// </summary>
         public static int GetLanguageCode(RegistryKey key)
         {
-            int langCode = 1033; //defaultOset to EN
+            int langCode = (int)AppLanguages.English;
             try
             {
-                int _langCode;
+                int storedLangCode;
                 // The ?. means a null key gives an empty string, so TryParse fails instead of
                 // throwing.
-                var isSuccess = int.TryParse(Convert.ToString(key?.GetValue("InstallerLanguage")), out _langCode);
-                if (!isSuccess)
+                if (!int.TryParse(Convert.ToString(key?.GetValue("InstallerLanguage")), out storedLangCode))
                 {
                     langCode = CheckMachineLanguage();
                 }
                 else
-                    langCode = _langCode;
+                    langCode = storedLangCode;
 
                 return langCode;
             }
@@ -262,8 +260,7 @@ namespace AppInstaller.Helper
             try
             {
                 TimeSpan t = DateTime.UtcNow - new DateTime(1970, 1, 1);
-                var secondsSinceEpoch = (int)t.TotalSeconds;
-                return secondsSinceEpoch;
+                return (int)t.TotalSeconds;
             }
             catch (Exception ex)
             {
@@ -291,7 +288,7 @@ namespace AppInstaller.Helper
                             // Fields are escaped one by one because the body is built by hand as
                             // form-urlencoded.
                             feedback = feedback.ToEscapeDataString();
-                            var GUID = Convert.ToString(GetRegistryValue("GUID", ishklm: false)).ToEscapeDataString();
+                            var GUID = GetRegistryValue("GUID", ishklm: false).ToEscapeDataString();
                             var LicenseType = GetRegistryValue("LicenseType", ishklm: false).ToEscapeDataString();
                             string appVersion = GetRegistryValue("app_version", ishklm: false).ToEscapeDataString();
                             int TotalCookies;
@@ -303,16 +300,14 @@ namespace AppInstaller.Helper
                             int TrackingAttemptsBlocked;
                             int.TryParse(GetRegistryValue("TrackingAttemptsBlocked", ishklm: false), out TrackingAttemptsBlocked);
                             string install_version = GetRegistryValue("DisplayVersion", ishklm: true).ToEscapeDataString();
-                            string postparam = string.Empty;
-                            postparam = "guid=" + GUID + "&app_version=" + appVersion + "&source=ReInstall&data=" + feedback +
+                            string postparam = "guid=" + GUID + "&app_version=" + appVersion + "&source=ReInstall&data=" + feedback +
                                                 "&LicenseType=" + LicenseType +
                                                 string.Format("&build_version={0}&TotalCookies={1}&PrivacyScore={2}", install_version, TotalCookies, PrivacyScore) +
                                                 string.Format("&TrackingAttemptsBlocked={0}", TrackingAttemptsBlocked);
-                            string response = string.Empty;
                             using (var wb = new System.Net.WebClient())
                             {
                                 wb.Headers[System.Net.HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-                                response = wb.UploadString(APIUrl, postparam);
+                                var response = wb.UploadString(APIUrl, postparam);
                                 // The server is accepted as successful by either text; only then
                                 // is the analytics event sent.
                                 if (response?.ToLower().Trim() == "feedback added" || response?.ToLower().Trim() == "200")
@@ -465,7 +460,7 @@ namespace AppInstaller.Helper
                                 string postparam = string.Empty;
                                 // The ActivationKey field is added only when a real key exists;
                                 // the literal "null" counts as no key.
-                                if (string.IsNullOrWhiteSpace(licenseKey) || string.IsNullOrEmpty(licenseKey) || licenseKey == "null")
+                                if (string.IsNullOrWhiteSpace(licenseKey) || licenseKey == "null")
                                 {
                                     postparam = "GUID=" + GUID + "&LicenseState=" + postedLicenseState + "&app_version=" + appVersion + "&email=" + email + "&toast=-1&privacyScore=" + privacyScore +
                                                     "&fpChangesLeft=" + fpChangesLeft + "&cookiesLeftToClear=" + cookiesLeftToClear + "&trackingAttemptsBlocked=" + trackingAttemptsBlocked +
@@ -484,20 +479,19 @@ namespace AppInstaller.Helper
                                 // time rather than the send time.
                                 if (epochTime.HasValue)
                                     postparam += string.Format("&datetime={0}", epochTime);
-                                string response = "";
                                 using (var APIWebClient = new System.Net.WebClient())
                                 {
                                     APIWebClient.Headers[System.Net.HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-                                    response = APIWebClient.UploadString(EllaLioAPI_V2_URL, postparam);
+                                    var response = APIWebClient.UploadString(EllaLioAPI_V2_URL, postparam);
                                     if (response?.ToLower().Trim() == "success" || response?.ToLower().Trim() == "200")
                                     {
                                         if (epochTime.HasValue)
                                         {
                                             //Remove Pending                            
                                             string OldPendingData = string.Format("{0}-{1}-{2}~", eventType, licenseState, epochTime);
-                                            // Removes exactly one matching entry by text. The
-                                            // entry must be formatted the same way it was queued,
-                                            // or it stays in the queue.
+                                            // Removes every matching entry by text. The entry
+                                            // must be formatted the same way it was queued, or it
+                                            // stays in the queue.
                                             updatedPending = updatedPending.Replace(OldPendingData, "");
                                             updatedPending = string.IsNullOrWhiteSpace(updatedPending) ? string.Empty : updatedPending.Trim();
                                             key.SetValue(Pending, updatedPending);
