@@ -54,19 +54,18 @@ namespace AppInstaller.Helper
         {
             try
             {
-                var _hklmPath = Environment.Is64BitOperatingSystem ? hklmWow64Path : hklmPath;
+                var keyPath = Environment.Is64BitOperatingSystem ? hklmWow64Path : hklmPath;
 
                 // Opened writable, so this needs rights to write HKLM. Without them it throws and
                 // the outer catch returns null.
-                var hklm = Registry.LocalMachine.OpenSubKey(_hklmPath, true);
-                // The non-short-circuit & is harmless here because both operands are plain bools.
-                if (hklm == null & createIfNotExist)
+                var hklm = Registry.LocalMachine.OpenSubKey(keyPath, true);
+                if (hklm == null && createIfNotExist)
                 {
                     try
                     {
                         // A failed create is logged and swallowed, so the method still returns
                         // null rather than throwing.
-                        hklm = Registry.LocalMachine.CreateSubKey(_hklmPath);
+                        hklm = Registry.LocalMachine.CreateSubKey(keyPath);
                     }
                     catch (Exception ex)
                     {
