@@ -172,26 +172,26 @@ namespace AppInstaller
           IsBrowseTabEnable = false;
           switch (selectedTabIndex)
           {
-            case 0://0
+            case 0:
               IsSelectLanguageTabEnable = true;
               break;
-            case 1://1
+            case 1:
               IsVersionInfoTabEnable = true;
               break;
 
-            case 2://2
+            case 2:
               IsEulaTabEnable = true;
               // Reloaded on every visit so the text follows the language chosen on the first page.
               LoadEulaFile();
               break;
 
-            case 3://3
+            case 3:
               IsBrowseTabEnable = true;
               // Keeps an earlier choice when the user comes back to this tab.
               SetDefaultPathToInstallApp();
               break;
 
-            case 4://4
+            case 4:
               // Every assignment first shows the close button again; only the installing tab hides
               // it.
               IsCloseBtnVisible = false;
@@ -816,19 +816,19 @@ namespace AppInstaller
             // Segments equal to the product name are dropped before the existence test, so only
             // the parent must exist. For example, "D:\Tools\<ProductName>" checks "D:\Tools";
             // empty segments from doubled or trailing backslashes are skipped.
-            string[] strArray2 = txtFilePath.Text.Split('\\');
+            string[] segments = txtFilePath.Text.Split('\\');
             string path = string.Empty;
-            for (int i = 0; i < strArray2.Length; i++)
+            for (int i = 0; i < segments.Length; i++)
             {
-              if (!string.IsNullOrEmpty((strArray2[i]).ToString()))
+              if (!string.IsNullOrEmpty(segments[i]))
               {
-                if ((strArray2[i]).ToString().ToLower().Trim() != App.ProductName.ToLower())
+                if (segments[i].ToLower().Trim() != App.ProductName.ToLower())
                 {
-                  path = (path == string.Empty) ? (strArray2[i]).ToString() : path + "\\" + (strArray2[i]).ToString();
+                  path = (path == string.Empty) ? segments[i] : path + "\\" + segments[i];
                 }
               }
             }
-            if ((Directory.Exists(path) == false))
+            if (!Directory.Exists(path))
             {
               result = false;
               ErrorText = Convert.ToString(Dictionary.LanguageDictionary["DirectoryNotExists"]);
@@ -923,10 +923,9 @@ namespace AppInstaller
       {
         GetLocalAndTempDirectoryPath();
 
-        var eulaPath = string.Empty;
         // Tries eula.<LanguageCode>.txt and falls back to eula.en.txt; nothing is shown when
         // neither exists.
-        eulaPath = tempDirAppPath + "\\EULA\\eula." + Convert.ToString(Dictionary.LanguageDictionary["LanguageCode"]) + ".txt";
+        var eulaPath = tempDirAppPath + "\\EULA\\eula." + Convert.ToString(Dictionary.LanguageDictionary["LanguageCode"]) + ".txt";
 
         if (!File.Exists(eulaPath))
         {
@@ -935,14 +934,11 @@ namespace AppInstaller
 
         if (!string.IsNullOrEmpty(eulaPath) && File.Exists(eulaPath))
         {
-          if (!string.IsNullOrEmpty(eulaPath) && File.Exists(eulaPath))
-          {
-            TextRange txtRange = new TextRange(RichTextBox.Document.ContentStart, RichTextBox.Document.ContentEnd);
-            // Cleared first so repeated visits do not append the text twice.
-            txtRange.Text = string.Empty;
-            using (var objReader = new StreamReader(eulaPath, Encoding.UTF7))
-              RichTextBox.AppendText(objReader.ReadToEnd());
-          }
+          TextRange txtRange = new TextRange(RichTextBox.Document.ContentStart, RichTextBox.Document.ContentEnd);
+          // Cleared first so repeated visits do not append the text twice.
+          txtRange.Text = string.Empty;
+          using (var objReader = new StreamReader(eulaPath, Encoding.UTF7))
+            RichTextBox.AppendText(objReader.ReadToEnd());
           lock (messageLock) message += Environment.NewLine + "Loaded Eula file";
         }
       }
@@ -982,8 +978,8 @@ namespace AppInstaller
 
         if (result == System.Windows.Forms.DialogResult.OK)
         {
-          txtFilePath.Text = folderBrowserDialog.SelectedPath.ToString();
-          selectedPathToInstallApp = txtFilePath.Text.ToString();
+          txtFilePath.Text = folderBrowserDialog.SelectedPath;
+          selectedPathToInstallApp = txtFilePath.Text;
           ErrorText = string.Empty;
           lock (messageLock) message += Environment.NewLine + "Install location path selected";
         }
@@ -1271,25 +1267,24 @@ namespace AppInstaller
     {
       try
       {
-        RegistryKey Key = App.Generic.GetHKLMRegistry(true);
-        if (Key != null)
+        RegistryKey key = App.Generic.GetHKLMRegistry(true);
+        if (key != null)
         {
-          string _appDataPath = localAppDataPath + "\\" + App.ProductName;
+          string appDataPath = localAppDataPath + "\\" + App.ProductName;
           // Stored paths are wrapped in double quotes.
-          Key.SetValue("DBRelativePath", "\"" + _appDataPath + "\\" + "Data\\MyTestSQLCompactDB.sdf\"");
-          Key.SetValue("ErrorLogLocation", "\"" + _appDataPath + "\\" + "Log\\" + "ErrorLog.txt\"");
-          string productIconPath = selectedPathToInstallApp;
+          key.SetValue("DBRelativePath", "\"" + appDataPath + "\\" + "Data\\MyTestSQLCompactDB.sdf\"");
+          key.SetValue("ErrorLogLocation", "\"" + appDataPath + "\\" + "Log\\" + "ErrorLog.txt\"");
           if (!isAppExists)
           { // only in case no install use old version appinstaller
-            Key.SetValue("InstallLocation", "\"" + selectedPathToInstallApp + "\"");
+            key.SetValue("InstallLocation", "\"" + selectedPathToInstallApp + "\"");
           }
-          Key.SetValue("DisplayIcon", "\"" + productIconPath + "\\Red.ico\"");
-          Key.SetValue("DisplayVersion", App.LatestAppVersion);
-          Key.SetValue("InstallerLanguage", Convert.ToString(languageCode));
-          Key.SetValue("QuietUninstallString", "\"" + productIconPath + "\\uninstall.exe\" /S");
-          Key.SetValue("EllaLioFilter", "\"" + productIconPath + "\\" + "NetFilter" + "\\" + App.ProductName + "Filter.exe" + "\"");
-          Key.SetValue("UninstallString", "\"" + productIconPath + "\\uninstall" + App.ProductName + ".exe\" /S");
-          Key.Close();
+          key.SetValue("DisplayIcon", "\"" + selectedPathToInstallApp + "\\Red.ico\"");
+          key.SetValue("DisplayVersion", App.LatestAppVersion);
+          key.SetValue("InstallerLanguage", Convert.ToString(languageCode));
+          key.SetValue("QuietUninstallString", "\"" + selectedPathToInstallApp + "\\uninstall.exe\" /S");
+          key.SetValue("EllaLioFilter", "\"" + selectedPathToInstallApp + "\\" + "NetFilter" + "\\" + App.ProductName + "Filter.exe" + "\"");
+          key.SetValue("UninstallString", "\"" + selectedPathToInstallApp + "\\uninstall" + App.ProductName + ".exe\" /S");
+          key.Close();
         }
       }
       catch (Exception ex)
@@ -1690,12 +1685,12 @@ namespace AppInstaller
 
         string shortcutDesktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 
-        WshShell wshTargetShortcutPath = new WshShell();
+        WshShell wshShell = new WshShell();
 
         string startShortcutLocation = System.IO.Path.Combine(startShortcutPath, App.ProductName + ".lnk");
         // One shortcut object is reused: the Start menu link is saved first, then the desktop
         // link.
-        IWshShortcut shortcut = (IWshShortcut)wshTargetShortcutPath.CreateShortcut(startShortcutLocation);
+        IWshShortcut shortcut = (IWshShortcut)wshShell.CreateShortcut(startShortcutLocation);
 
         shortcut.Description = "Click to launch " + App.ProductName;
         shortcut.IconLocation = selectedPathToInstallApp + @"\Red.ico";
@@ -1704,7 +1699,7 @@ namespace AppInstaller
         shortcut.Save();
 
         string desktopShortcutLocation = System.IO.Path.Combine(shortcutDesktopPath, App.ProductName + ".lnk");
-        shortcut = (IWshShortcut)wshTargetShortcutPath.CreateShortcut(desktopShortcutLocation);
+        shortcut = (IWshShortcut)wshShell.CreateShortcut(desktopShortcutLocation);
 
         shortcut.Description = "Click to launch " + App.ProductName;
         shortcut.IconLocation = selectedPathToInstallApp + @"\Red.ico";
@@ -1729,8 +1724,8 @@ namespace AppInstaller
       {
         string targetPath = $@"""{selectedPathToInstallApp + "\\" + App.Generic.GetMainExecutableName() + ".exe"}""";
         string startShortcutPath = System.IO.Path.Combine(selectedPathToInstallApp, App.ProductName + @"Start.lnk");
-        WshShell wshTargetShortcutPath = new WshShell();
-        IWshShortcut shortcut = (IWshShortcut)wshTargetShortcutPath.CreateShortcut(startShortcutPath);
+        WshShell wshShell = new WshShell();
+        IWshShortcut shortcut = (IWshShortcut)wshShell.CreateShortcut(startShortcutPath);
         shortcut.Description = "Click to launch " + App.ProductName;
         shortcut.IconLocation = selectedPathToInstallApp + @"\Red.ico";
         shortcut.TargetPath = targetPath;
