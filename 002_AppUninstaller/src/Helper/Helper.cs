@@ -104,20 +104,18 @@ namespace AppUninstaller.Helper
             // returns after the first launch, so the page opens in only one browser.
             try
             {
-                string _installURL = urlParameter;
-
                 // Reusing a running browser opens the page in a window the user already has. A
                 // match is made on process name only.
                 Process[] process = Process.GetProcessesByName("chrome");
                 if (process.Length > 0)
                 {
-                    Process.Start("chrome", _installURL);
+                    Process.Start("chrome", urlParameter);
                     return;
                 }
                 process = Process.GetProcessesByName("firefox");
                 if (process.Length > 0)
                 {
-                    Process.Start("firefox", _installURL);
+                    Process.Start("firefox", urlParameter);
                     return;
                 }
                 process = Process.GetProcessesByName("microsoft-edge:");
@@ -125,52 +123,52 @@ namespace AppUninstaller.Helper
                 {
                     // Edge is launched through its protocol handler, so the URL is appended to the
                     // scheme rather than passed as an argument.
-                    Process.Start("microsoft-edge:" + _installURL);
+                    Process.Start("microsoft-edge:" + urlParameter);
                     return;
                 }
                 process = Process.GetProcessesByName("iexplore");
                 if (process.Length > 0)
                 {
-                    Process.Start("iexplore", _installURL);
+                    Process.Start("iexplore", urlParameter);
                     return;
                 }
                 process = Process.GetProcessesByName("opera");
                 if (process.Length > 0)
                 {
-                    Process.Start("opera", _installURL);
+                    Process.Start("opera", urlParameter);
                     return;
                 }
 
                 // The default browser takes priority over installed ones. The installed-browser
                 // lookup runs only when no known default ProgId matched.
-                if (LaunchDefaultBrowserForSearch(_installURL)) return;
+                if (LaunchDefaultBrowserForSearch(urlParameter)) return;
 
                 //Open the uninstall feedback url based on browser installed priority
                 if (IsChromeBrowserInstalled())
                 {
-                    Process.Start("chrome", _installURL);
+                    Process.Start("chrome", urlParameter);
                     return;
                 }
                 if (IsFirefoxBrowserInstalled())
                 {
-                    Process.Start("firefox", _installURL);
+                    Process.Start("firefox", urlParameter);
                     return;
                 }
                 if (IsMicrosoftEdgeBrowserInstalled())
                 {
-                    Process.Start("microsoft-edge:" + _installURL);
+                    Process.Start("microsoft-edge:" + urlParameter);
                     return;
                 }
                 if (IsIEBrowserInstalled())
                 {
-                    Process.Start("iexplore", _installURL);
+                    Process.Start("iexplore", urlParameter);
                     return;
                 }
                 // If nothing is found, the method returns without opening anything and without
                 // raising an error.
                 if (IsOperaBrowserInstalled())
                 {
-                    Process.Start("opera", _installURL);
+                    Process.Start("opera", urlParameter);
                     return;
                 }
             }
@@ -184,12 +182,12 @@ namespace AppUninstaller.Helper
         /// <summary>
         /// Will launch the feedback URL in the default browser.
         /// </summary>
-        /// <param name="installURL"></param>
-        private static bool LaunchDefaultBrowserForSearch(string installURL)
+        /// <param name="url"></param>
+        private static bool LaunchDefaultBrowserForSearch(string url)
         {
             // Returns true only when a launch was started for a recognised ProgId. An unknown
             // default browser returns false, so the caller falls back.
-            var _flag = false;
+            var launched = false;
             try
             {
                 // The per-user http UserChoice key records the default browser's ProgId. If the
@@ -201,31 +199,31 @@ namespace AppUninstaller.Helper
                 // Matching uses Contains, so ProgIds with suffixes still match the base key.
                 if (_progId.Contains(BrowserKeys.Google))
                 {
-                    Process.Start("chrome", installURL);
-                    _flag = true;
+                    Process.Start("chrome", url);
+                    launched = true;
                 }
                 else if (_progId.Contains(BrowserKeys.Firefox))
                 {
-                    Process.Start("firefox", installURL);
-                    _flag = true;
+                    Process.Start("firefox", url);
+                    launched = true;
                 }
                 else if (_progId.Contains(BrowserKeys.Opera))
                 {
-                    Process.Start("opera", installURL);
-                    _flag = true;
+                    Process.Start("opera", url);
+                    launched = true;
                 }
                 else if (_progId.Contains(BrowserKeys.IE))
                 {
-                    Process.Start("iexplore", installURL);
-                    _flag = true;
+                    Process.Start("iexplore", url);
+                    launched = true;
                 }
                 else if (_progId.Contains(BrowserKeys.Edge))
                 {
-                    Process.Start("microsoft-edge:" + installURL);
-                    _flag = true;
+                    Process.Start("microsoft-edge:" + url);
+                    launched = true;
                 }
 
-                return _flag;
+                return launched;
             }
             catch (Exception ex)
             {
@@ -489,13 +487,6 @@ namespace AppUninstaller.Helper
             }
         }
 
-
-
-
-
-
-
-
         #endregion
         #region Install Insights
         /// <summary>
@@ -569,8 +560,8 @@ namespace AppUninstaller.Helper
                             int.TryParse(Convert.ToString(hkcu.GetValue("PrivacyScore")), out privacyScore);
                             var _privacyScore = ToEscapeDataString(String.Format("{0}", privacyScore));
                             // These two fields are always sent as "0".
-                            var _fpChangesLeft = Convert.ToString("0");
-                            var _cookiesLeftToClear = Convert.ToString("0");
+                            var _fpChangesLeft = "0";
+                            var _cookiesLeftToClear = "0";
 
                             int _trackingAttemptsBlocked;
                             int.TryParse(Convert.ToString(hkcu.GetValue("TrackingAttemptsBlocked")), out _trackingAttemptsBlocked);
@@ -601,7 +592,7 @@ namespace AppUninstaller.Helper
                             var dataToPost = string.Empty;
                             // ActivationKey is appended only when a key is present and is not the
                             // literal text "null". The two bodies are otherwise the same.
-                            if (!string.IsNullOrWhiteSpace(_activationkey) && !string.IsNullOrEmpty(_activationkey) && _activationkey != "null")
+                            if (!string.IsNullOrWhiteSpace(_activationkey) && _activationkey != "null")
                                 dataToPost = "GUID=" + guid + "&LicenseState=" + postedLicenseState + "&app_version=" + _app_version + "&email=" + email + "&toast=-1" + "&privacyScore=" + _privacyScore + "&fpChangesLeft=" + _fpChangesLeft + "&cookiesLeftToClear=" + _cookiesLeftToClear + "&trackingAttemptsBlocked=" + _trackingAttempts + "&totalCookies=" + _totalCookiesScan + "&build_version=" + _build_version + "&is_freemium=" + _is_freemium + "&is_elite=" + _is_elite + "&installed_language=" + installed_language + "&operating_system=" + operating_system + "&EventType=" + eventType + "&ActivationKey=" + _activationkey;
                             else
                                 dataToPost = "GUID=" + guid + "&LicenseState=" + postedLicenseState + "&app_version=" + _app_version + "&email=" + email + "&toast=-1" + "&privacyScore=" + _privacyScore + "&fpChangesLeft=" + _fpChangesLeft + "&cookiesLeftToClear=" + _cookiesLeftToClear + "&trackingAttemptsBlocked=" + _trackingAttempts + "&totalCookies=" + _totalCookiesScan + "&build_version=" + _build_version + "&is_freemium=" + _is_freemium + "&is_elite=" + _is_elite + "&installed_language=" + installed_language + "&operating_system=" + operating_system + "&EventType=" + eventType;
@@ -630,8 +621,8 @@ namespace AppUninstaller.Helper
                                         // The entry is rebuilt from the same event, license and
                                         // time so that the matching queued text can be removed
                                         // exactly.
-                                        string _epochTime = String.Format("{0}-{1}-{2}~", eventType, licenseState, epochTime);
-                                        _pending = _pending.Replace(_epochTime, "");
+                                        string pendingEntry = String.Format("{0}-{1}-{2}~", eventType, licenseState, epochTime);
+                                        _pending = _pending.Replace(pendingEntry, "");
                                         _pending = string.IsNullOrWhiteSpace(_pending) ? string.Empty : _pending.Trim();
                                         hkcu.SetValue(Pending, _pending);
                                     }
@@ -692,19 +683,19 @@ namespace AppUninstaller.Helper
         /// <summary>
         /// To Make string as Escape Data.
         /// </summary>
-        /// <param name="g"></param>
+        /// <param name="text"></param>
         /// <returns></returns>
-        public static string ToEscapeDataString(this string g)
+        public static string ToEscapeDataString(this string text)
         {
             try
             {
                 // Null or blank input is returned unchanged, so null can pass through into post
                 // bodies.
-                if (string.IsNullOrWhiteSpace(g))
-                    return g;
+                if (string.IsNullOrWhiteSpace(text))
+                    return text;
 
                 // Percent-encodes reserved characters; for example "a b&c" becomes "a%20b%26c".
-                return Uri.EscapeDataString(g);
+                return Uri.EscapeDataString(text);
             }
             catch (Exception)
             {
@@ -829,7 +820,7 @@ namespace AppUninstaller.Helper
                         var data = _data.Aggregate(
                             "",
                             (string acc, KeyValuePair<string, string> next) => string.Format("{0}&{1}={2}", acc, next.Key, Uri.EscapeDataString(next.Value)))
-                            .TrimStart(new char[] { '&' }).TrimEnd(new char[] { '&' });
+                            .TrimStart('&').TrimEnd('&');
 
                         var request = (HttpWebRequest)WebRequest.Create("https://www.google-analytics.com/collect");
                         request.Method = "POST";
@@ -838,7 +829,7 @@ namespace AppUninstaller.Helper
                         request.KeepAlive = false;
                         // ContentLength counts UTF-8 bytes, matching what StreamWriter writes by
                         // default.
-                        request.ContentLength = (long)Encoding.UTF8.GetByteCount(data);
+                        request.ContentLength = Encoding.UTF8.GetByteCount(data);
 
                         using (var writer = new StreamWriter(request.GetRequestStream()))
                         {
@@ -894,20 +885,20 @@ namespace AppUninstaller.Helper
         /// </summary>
         public static string GetRegistryValue(string key, bool ishklm = true)
         {
-            var r = string.Empty;
+            var value = string.Empty;
             try
             {
                 if (ishklm)
-                    r = App.HKLM[key];
+                    value = App.HKLM[key];
                 else
-                    r = App.HKCU[key];
+                    value = App.HKCU[key];
 
-                return r;
+                return value;
             }
             catch (Exception ex)
             {
                 App.UpdateMessageFromException(ex, "GetRegistryValue");
-                return r;
+                return value;
             }
         }
         /// <summary>
@@ -949,7 +940,7 @@ namespace AppUninstaller.Helper
 
                         if (!string.IsNullOrWhiteSpace(feedback))
                         {
-                            var guid = ToEscapeDataString(Convert.ToString(GetRegistryValue("GUID", false)));
+                            var guid = ToEscapeDataString(GetRegistryValue("GUID", false));
                             feedback = ToEscapeDataString(feedback);
                             var licenseState = ToEscapeDataString(GetRegistryValue("LicenseType", false));
 
@@ -1044,10 +1035,10 @@ namespace AppUninstaller.Helper
                             _data.Add("cd2", GetRegistryValue("GUID", false));
                         }
                         if (!string.IsNullOrWhiteSpace(GetRegistryValue("app_version", false)))
-                            _data.Add("av", ToTitleCase(Convert.ToString(GetRegistryValue("app_version", false))));
+                            _data.Add("av", ToTitleCase(GetRegistryValue("app_version", false)));
 
                         if (!string.IsNullOrWhiteSpace(GetRegistryValue("DisplayVersion")))
-                            _data.Add("aiid", ToTitleCase(Convert.ToString(GetRegistryValue("DisplayVersion"))));
+                            _data.Add("aiid", ToTitleCase(GetRegistryValue("DisplayVersion")));
 
 
                         _data.Add("ul", Convert.ToString(App.languageDictionary["LanguageCode"]));
@@ -1063,7 +1054,7 @@ namespace AppUninstaller.Helper
                         var data = _data.Aggregate(
                             "",
                             (string acc, KeyValuePair<string, string> next) => string.Format("{0}&{1}={2}", acc, next.Key, Uri.EscapeDataString(next.Value)))
-                            .TrimStart(new char[] { '&' }).TrimEnd(new char[] { '&' });
+                            .TrimStart('&').TrimEnd('&');
 
                         // Uri.EscapeDataString already encodes spaces in values, so this only
                         // changes spaces in keys.
@@ -1074,7 +1065,7 @@ namespace AppUninstaller.Helper
                         request.ContentType = "application/x-www-form-urlencoded";
                         request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
                         request.KeepAlive = false;
-                        request.ContentLength = (long)Encoding.UTF8.GetByteCount(data);
+                        request.ContentLength = Encoding.UTF8.GetByteCount(data);
 
                         using (var writer = new StreamWriter(request.GetRequestStream()))
                         {
