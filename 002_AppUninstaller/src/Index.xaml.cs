@@ -779,7 +779,7 @@ namespace AppUninstaller
                     }
                     else
                     {
-                        lock (App.messageLock) App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("Count - {0} & Progress - {1}", count, CurrentProgressCount); ;
+                        lock (App.messageLock) App.message = App.message + Environment.NewLine + "SCORE CHECK - " + string.Format("Count - {0} & Progress - {1}", count, CurrentProgressCount);
                     }
                 }));
 
